@@ -85,13 +85,15 @@ namespace MergePDFDemo.Tests
         }
 
         [Fact]
-        public void Image_IsPlacedOnANewPage()
+        public void Image_IsPlacedOnANewPageScaledDownToFitKeepingItsAspectRatio()
         {
-            Run("/image:" + Png(40, 30), "/out:" + PathOf("out.pdf"));
+            Run("/image:" + Png(4000, 100), "/out:" + PathOf("out.pdf"));
 
             PdfPage page = Pages(PathOf("out.pdf")).Single();
             Assert.Equal((595, 842), Size(page));
             Assert.Single(page.Resources.Elements.GetDictionary("/XObject").Elements);
+            // 4000 x 100 pixels at 96 dpi is 3000 x 75 points, drawn at the page's width of 595
+            Assert.Contains("q 595 0 0 14.875 ", Text(page));
         }
 
         [Fact]
